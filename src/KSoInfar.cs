@@ -96,21 +96,21 @@ namespace KSoInfarBD
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] inDataNew;
-            // The service contract takes object[], so DBNull becomes a one-element array holding
-            // an empty string. Any other non-array value makes the cast throw, and the general
-            // catch reports it.
-            if (!(Data is DBNull))
-            {
-                inDataNew = (object[])Data;
-            }
-            else
-            {
-                inDataNew = new object[1];
-                inDataNew[0] = "";
-            }
+            object[] inDataNew = null;
             try
             {
+                // The service contract takes object[], so DBNull becomes a one-element array holding
+                // an empty string. Any other non-array value makes the cast throw, and the general
+                // catch reports it.
+                if (!(Data is DBNull))
+                {
+                    inDataNew = (object[])Data;
+                }
+                else
+                {
+                    inDataNew = new object[1];
+                    inDataNew[0] = "";
+                }
                 return this.com.AS_DataRequest(ProviderName, inDataNew);
             }
             catch (FaultException exception)
