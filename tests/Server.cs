@@ -28,23 +28,29 @@ namespace KSoInfarBD.Tests
 
         public void Stop()
         {
-            this.host.Close();
+            this.host.Abort();
         }
 
-        /// <summary>A KSoInfar connected to this server and logged in as the given user.</summary>
-        public KSoInfar Login(string user = "ana")
+        public void Restart()
+        {
+            this.Stop();
+            this.Start();
+        }
+
+        /// <summary>A KSoInfar connected to this server and logged in as ana.</summary>
+        public KSoInfar Login()
         {
             var kso = new KSoInfar();
             kso.Set_Appserver(this.Address, "KSoInfarWCF");
             object data;
             string error;
-            Assert.Equal(0, kso.ProgramLogin(new object[] { user, "secreto" }, out data, out error));
+            Assert.Equal(0, kso.ProgramLogin(new object[] { "ana", "secreto" }, out data, out error));
             return kso;
         }
 
         public void Dispose()
         {
-            this.host.Close();
+            this.Stop();
         }
     }
 }
