@@ -75,6 +75,12 @@ namespace AppServer
             }
         }
 
+        /// <summary>"@p1, @p2, ..." for the values that Run binds.</summary>
+        private static string Placeholders(object[] values)
+        {
+            return string.Join(", ", values.Select((value, i) => "@p" + (i + 1)));
+        }
+
         private string User()
         {
             if (this.user == null)
@@ -140,8 +146,7 @@ namespace AppServer
             {
                 try
                 {
-                    var names = row.Select((value, i) => "@p" + (i + 1));
-                    Run("INSERT OR REPLACE INTO " + ProviderName + " VALUES (" + string.Join(", ", names) + ")", row);
+                    Run("INSERT OR REPLACE INTO " + ProviderName + " VALUES (" + Placeholders(row) + ")", row);
                 }
                 catch (SqliteException exception)
                 {
@@ -191,8 +196,7 @@ namespace AppServer
             {
                 return Run("SELECT * FROM " + ProviderName);
             }
-            var names = Data.Select((value, i) => "@p" + (i + 1));
-            return Run("SELECT * FROM " + ProviderName + " WHERE " + Columns(ProviderName)[0] + " IN (" + string.Join(", ", names) + ")", Data);
+            return Run("SELECT * FROM " + ProviderName + " WHERE " + Columns(ProviderName)[0] + " IN (" + Placeholders(Data) + ")", Data);
         }
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
