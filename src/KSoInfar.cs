@@ -78,15 +78,12 @@ namespace KSoInfarBD
                 }
                 return obj;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception2)
             {
+                // The server may already have applied the delta, so it is not sent again; the
+                // channel is rebuilt for the next call.
                 this.InicializaServer();
-                object obj = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj == null)
-                {
-                    return Convert.DBNull;
-                }
-                return obj;
+                throw new COMException(exception2.GetType().FullName + this.Message);
             }
             catch (Exception exception2)
             {
@@ -537,14 +534,12 @@ namespace KSoInfarBD
                 pDataOUT = pDataNew;
                 return retorno;
             }
-            catch (TimeoutException )
+            catch (TimeoutException exception3)
             {
+                // The server may still be running the statement, so it is not sent again; the
+                // channel is rebuilt for the next call.
                 this.InicializaServer();
-                object[] kSOInfarDGeneric = (object[])pDataIN;
-                object[] pDataNew;
-                int retorno = this.com.EjecutarSQL(kSOInfarDGeneric, out pDataNew, out pStError);
-                pDataOUT = pDataNew;
-                return retorno;
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
             }
             catch (Exception exception4)
             {
