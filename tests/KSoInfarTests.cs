@@ -20,6 +20,8 @@ namespace KSoInfarBD.Tests
         public void Dispose()
         {
             this.kso.Dispose();
+            // Under Mono a listener now and then never accepts a login that follows a closed session.
+            this.server.Restart();
         }
 
         private object[] Read(string commandText, params object[] values)

@@ -1,3 +1,6 @@
+// Mono's configuration and WCF are not safe to start from two test classes at once.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace KSoInfarBD.Tests
 {
     using System;
