@@ -12,7 +12,7 @@ namespace KSoInfarBD
     [ComVisible(true)]
     public interface IKSoInfar
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string hostPort, string service);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -39,8 +39,8 @@ namespace KSoInfarBD
         /// Endpoint arguments from the last Set_Appserver, kept so a reconnect rebuilds the same
         /// channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_hostPort;
+        private string g_service;
 
         /// <summary>
         /// FaultException derives from CommunicationException, so its catch must stay first.
@@ -554,7 +554,7 @@ namespace KSoInfarBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_hostPort, g_service);
             // The login result goes into the g_data_out and g_Txterror fields, not into the
             // caller's output parameters.
             if (this.ProgramLogin(this.g_data_in, out g_data_out, out this.g_Txterror) == 1)
@@ -567,12 +567,12 @@ namespace KSoInfarBD
         /// Stores the arguments for later reconnects, then creates a new service channel. The
         /// previous channel is replaced without being closed here.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string hostPort, string service)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_hostPort = hostPort;
+            g_service = service;
 
-            var kactusDiscovery = new ServiceWrapper<IKSoInfarWCF>(valueA, valueB);
+            var kactusDiscovery = new ServiceWrapper<IKSoInfarWCF>(hostPort, service);
             com = kactusDiscovery.Channel;
         }
 

@@ -3,14 +3,14 @@ namespace KactusDiscovery
     using System.ServiceModel;
 
     /// <summary>
-    /// Opens a session channel of T to the application server at net.tcp://valueA/valueB, where
-    /// valueA is the server's host:port and valueB the service's name.
+    /// Opens a session channel of T to the named service of the application server at
+    /// net.tcp://hostPort/service.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string hostPort, string service)
         {
-            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + hostPort + "/" + service));
             KnownTypesBehavior.Apply(factory.Endpoint.Contract);
             this.Channel = factory.CreateChannel();
         }
