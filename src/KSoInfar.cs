@@ -309,9 +309,8 @@ namespace KSoInfarBD
                 // Stored before the call so that a later reconnect can repeat this login even if
                 // this attempt fails.
                 this.g_data_in = p_data_in;
-                object[] inDataNew = (object[])p_data_in;
                 object[] p_output;
-                Int32 retorno = this.com.ProgramLogin(inDataNew, out p_output, out p_txtError);
+                Int32 retorno = this.com.ProgramLogin((object[])p_data_in, out p_output, out p_txtError);
                 p_data_out = p_output;
                 return retorno;
             }
@@ -437,9 +436,8 @@ namespace KSoInfarBD
             {
                 // A non-array argument fails this cast and is reported through the general catch
                 // with the type name InvalidCastException.
-                object[] kSOInfarArrProgram = (object[])pArrPrograma;
                 object[] pDataNew;
-                this.com.BuscarPathProgramaArreglo(kSOInfarArrProgram, pStParams, pStTipUsua, pStCodUsua, out pDataNew);
+                this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataNew);
                 pDataOUT = pDataNew;
             }
             catch (FaultException exception)
@@ -464,9 +462,7 @@ namespace KSoInfarBD
         {
             try
             {
-                object[] kSOInfarDGeneric = (object[])pDataIN;
-                int retorno = this.com.GenerarRMT(kSOInfarDGeneric);
-                return retorno;
+                return this.com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException exception)
             {
@@ -490,8 +486,7 @@ namespace KSoInfarBD
         {
             try
             {
-                object[] kSOInfarDGeneric = (object[])pDataIN;
-                this.com.AsignaEmpresa(kSOInfarDGeneric);
+                this.com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException exception)
             {
@@ -515,9 +510,8 @@ namespace KSoInfarBD
         {
             try
             {
-                object[] kSOInfarDGeneric = (object[])pDataIN;
                 object[] pDataNew;
-                int retorno = this.com.EjecutarSQL(kSOInfarDGeneric, out pDataNew, out pStError);
+                int retorno = this.com.EjecutarSQL((object[])pDataIN, out pDataNew, out pStError);
                 pDataOUT = pDataNew;
                 return retorno;
             }
@@ -528,9 +522,8 @@ namespace KSoInfarBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object[] kSOInfarDGeneric = (object[])pDataIN;
                 object[] pDataNew;
-                int retorno = this.com.EjecutarSQL(kSOInfarDGeneric, out pDataNew, out pStError);
+                int retorno = this.com.EjecutarSQL((object[])pDataIN, out pDataNew, out pStError);
                 pDataOUT = pDataNew;
                 return retorno;
             }
@@ -572,8 +565,7 @@ namespace KSoInfarBD
             g_hostPort = hostPort;
             g_service = service;
 
-            var kactusDiscovery = new ServiceWrapper<IKSoInfarWCF>(hostPort, service);
-            com = kactusDiscovery.Channel;
+            com = new ServiceWrapper<IKSoInfarWCF>(hostPort, service).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
